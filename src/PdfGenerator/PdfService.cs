@@ -96,7 +96,8 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         string output;
         if (!string.IsNullOrWhiteSpace(request.OutputFolderName) && !string.IsNullOrWhiteSpace(request.OutputFileName))
         {
-            output = request.OutputFolderName + request.OutputFileName + ".pdf";
+            Directory.CreateDirectory(InsideWorkingFolder(request.OutputFolderName));
+            output = InsideWorkingFolder(Path.Combine(request.OutputFolderName, request.OutputFileName + ".pdf"));
         }
         else
         {
@@ -187,13 +188,21 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
     private static void SetOutputFilePath(HtmlToPdfDocument doc, string? folder, string fileName)
     {
         var currentDir = Directory.GetCurrentDirectory();
-        var outputFolder = Path.Combine(currentDir, folder);
+        var outputFolder = InsideWorkingFolder(Path.Combine(currentDir, folder ?? ""));
         if (!Directory.Exists(outputFolder))
             Directory.CreateDirectory(outputFolder);
 
 
-        var outfileName = Path.Combine(outputFolder, fileName + ".pdf");
+        var outfileName = InsideWorkingFolder(Path.Combine(outputFolder, fileName + ".pdf"));
         doc.GlobalSettings.Out = outfileName;
+    }
+
+    private static string InsideWorkingFolder(string path)
+    {
+        var relativePath = Path.GetRelativePath(Directory.GetCurrentDirectory(), path);
+        return relativePath == ".." || relativePath.StartsWith(".." + Path.DirectorySeparatorChar) || Path.IsPathRooted(relativePath)
+            ? throw new ArgumentException($"The output path {path} is outside the working folder.")
+            : path;
     }
 
     private bool ConvertUrlToPdfWithMiLibPdfUtility(PdfConverterRequest request, string orientation = "Landscape", string marginTop = "10")
@@ -253,7 +262,7 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         var logMessagePrefix = "PlaywrightPdf Conversion:";
         using var playwright = await Microsoft.Playwright.Playwright.CreateAsync();
 
-        var browser = await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions { Headless = true });
+        await using var browser = await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions { Headless = true });
 
         var page = await browser.NewPageAsync();
 

@@ -44,12 +44,14 @@ public class PdfConverterApiTests(WebApplicationFactory<Program> factory) : ICla
         Assert.Matches("Pages:\\s+2\\n", Info(pdf));
     }
 
-    [Fact]
-    public async Task DinkToPdf_SavesACopyUnderTheOutputFolder()
+    [Theory]
+    [InlineData("out", "out/invoice.pdf")]
+    [InlineData(null, "invoice.pdf")]
+    public async Task DinkToPdf_SavesACopyUnderTheOutputFolder(string? folder, string path)
     {
-        var pdf = await Convert("DinkToPdf", new { HtmlContentOrUrlPath = "<p>Saved</p>", OutputFolderName = "out", OutputFileName = "invoice" });
+        var pdf = await Convert("DinkToPdf", new { HtmlContentOrUrlPath = "<p>Saved</p>", OutputFolderName = folder, OutputFileName = "invoice" });
 
-        Assert.Equal(pdf, File.ReadAllBytes("out/invoice.pdf"));
+        Assert.Equal(pdf, File.ReadAllBytes(path));
     }
 
     [Fact]
@@ -59,6 +61,9 @@ public class PdfConverterApiTests(WebApplicationFactory<Program> factory) : ICla
         Assert.Contains("From HTML", Text(pdf));
         Assert.Contains("842 x 595 pts", Info(pdf));
         Assert.Contains(Directory.GetFiles("PdfGeneratedFiles"), f => File.ReadAllBytes(f).SequenceEqual(pdf));
+
+        pdf = await Convert("MiLibPdfUtility", new { HtmlContentOrUrlPath = "<p>Named</p>", OutputFolderName = "reports", OutputFileName = "report" });
+        Assert.Equal(pdf, File.ReadAllBytes("reports/report.pdf"));
 
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
