@@ -140,7 +140,7 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         {
             GlobalSettings = new GlobalSettings
             {
-                PaperSize = (PechkinPaperSize)paperSize,
+                PaperSize = paperSize,
                 ColorMode = ColorMode.Color,
                 Orientation = orientation
             },
@@ -161,7 +161,7 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         {
             GlobalSettings = new GlobalSettings
             {
-                PaperSize = (PechkinPaperSize)paperSize,
+                PaperSize = paperSize,
                 ColorMode = ColorMode.Color,
                 Orientation = orientation
             },
