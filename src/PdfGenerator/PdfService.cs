@@ -55,15 +55,13 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
             if (result is not null && result.Length > 0)
             {
                 _logger.LogInformation(logMessagePrefix + " Conversion successful");
-                var sLogMessagePart = $"{logMessagePrefix} FileBytes: {result?.Length} after conversion";
-                _logger.LogInformation(sLogMessagePart);
+                _logger.LogInformation($"{logMessagePrefix} FileBytes: {result?.Length} after conversion");
                 return result;
             }
             else
             {
                 _logger.LogInformation(logMessagePrefix + " Conversion unsuccessful");
-                var sLogMessagePart = $"{logMessagePrefix} FileBytes: {result?.Length} after conversion";
-                _logger.LogInformation(sLogMessagePart);
+                _logger.LogInformation($"{logMessagePrefix} FileBytes: {result?.Length} after conversion");
             }
 
         }
@@ -106,8 +104,7 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
 
             if (!Directory.Exists(outputFolder))
                 Directory.CreateDirectory(outputFolder);
-            var folderName = outputFolder;
-            output = Path.Combine(folderName, $"{Guid.NewGuid():N}.pdf");
+            output = Path.Combine(outputFolder, $"{Guid.NewGuid():N}.pdf");
         }
 
         request.OutputFileName = output;
@@ -117,15 +114,13 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         {
             _logger.LogInformation(logMessagePrefix + " Conversion successful");
             var filebytes = await File.ReadAllBytesAsync(output);
-            var sLogMessagePart = $"{logMessagePrefix} FileBytes: {filebytes.Length} after conversion";
-            _logger.LogInformation(sLogMessagePart);
+            _logger.LogInformation($"{logMessagePrefix} FileBytes: {filebytes.Length} after conversion");
             return filebytes;
         }
         else
         {
             _logger.LogInformation(logMessagePrefix + " Conversion unsuccessful");
-            var sLogMessagePart = $"{logMessagePrefix} FileBytes: {string.Empty} after conversion";
-            _logger.LogInformation(sLogMessagePart);
+            _logger.LogInformation($"{logMessagePrefix} FileBytes: {string.Empty} after conversion");
         }
 
         return [];
@@ -274,8 +269,7 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
 
         if (!Directory.Exists(outputFolder))
             Directory.CreateDirectory(outputFolder);
-        var folderName = outputFolder;
-        var fullPathName = Path.Combine(folderName, $"{Guid.NewGuid():N}.pdf");
+        var fullPathName = Path.Combine(outputFolder, $"{Guid.NewGuid():N}.pdf");
 
         await page.PdfAsync(new PagePdfOptions { Format = "A4", Path = fullPathName });
 
@@ -284,15 +278,13 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         {
             _logger.LogInformation(logMessagePrefix + " Conversion successful");
             var filebytes = await File.ReadAllBytesAsync(fullPathName);
-            var sLogMessagePart = $"{logMessagePrefix} FileBytes: {filebytes.Length} after conversion";
-            _logger.LogInformation(sLogMessagePart);
+            _logger.LogInformation($"{logMessagePrefix} FileBytes: {filebytes.Length} after conversion");
             return filebytes;
         }
         else
         {
             _logger.LogInformation(logMessagePrefix + " Conversion unsuccessful");
-            var sLogMessagePart = $"{logMessagePrefix} FileBytes: {string.Empty} after conversion";
-            _logger.LogInformation(sLogMessagePart);
+            _logger.LogInformation($"{logMessagePrefix} FileBytes: {string.Empty} after conversion");
         }
 
         return [];
