@@ -67,7 +67,7 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         }
         catch (Exception ex)
         {
-            _logger.LogCritical($"Error when trying to convert URL request {request} to PDF in the {"ConvertUrlToPdfWithMiLibPdfUtility"} Class - {ex.Message}");
+            _logger.LogCritical($"Error when trying to convert URL request {request} to PDF in the {nameof(ConvertUrlToPdfWithMiLibPdfUtility)} Class - {ex.Message}");
             return [];
         }
 
@@ -234,7 +234,7 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         }
         catch (Exception ex)
         {
-            _logger.LogCritical($"Error when trying to convert URL {request.HtmlContentOrUrlPath} to PDF in the {"ConvertUrlToPdfWithMiLibPdfUtility"} Class - {ex.Message}");
+            _logger.LogCritical($"Error when trying to convert URL {request.HtmlContentOrUrlPath} to PDF in the {nameof(ConvertUrlToPdfWithMiLibPdfUtility)} Class - {ex.Message}");
             return false;
         }
 
