@@ -41,7 +41,7 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         return sb.ToString();
     }
 
-    // 🔑 Main conversion entry point
+    // Main conversion entry point
     public byte[] ToPdf(PdfConverterRequest request)
     {
         var logMessagePrefix = "DinkToPdf Conversion:";
@@ -86,7 +86,7 @@ public class PdfService(IConverter converter, ILogger<PdfService> logger) : IPdf
         return _converter.Convert(doc);
     }
 
-    // ✅ MiLib.PdfUtility Converter (async version)
+    // MiLib.PdfUtility Converter (async version)
     public async Task<byte[]> ConvertWithMiLibPdfUtility(PdfConverterRequest request)
     {
         var logMessagePrefix = "MilibPdf Conversion:";
